@@ -469,7 +469,10 @@ namespace TPSModel
             var str = new StreamWriter(competitionRound1, false, Encoding.ASCII);
             foreach (var o in Couples.OrderBy(c => c.Number))
             {
-                for (int i = 0; i < o.RawData.Count(); i++)
+                // The empty field after a row's closing ';' is not written again, so that a row
+                // keeps its number of fields.
+                var count = o.RawData.Last() == "" ? o.RawData.Count() - 1 : o.RawData.Count();
+                for (int i = 0; i < count; i++)
                 {
                     if (i == 6)
                     {
@@ -493,6 +496,12 @@ namespace TPSModel
                         // Blank or whitespace-only fields are written as a quoted empty string
                         // rather than as their original text.
                         value = string.IsNullOrWhiteSpace(o.RawData[i]) ? "\"\";" : o.RawData[i] + ";";
+                        // A field holding ';' is quoted, as TPS writes it, so that it is read
+                        // back as one field.
+                        if (o.RawData[i].Contains(";"))
+                        {
+                            value = "\"" + o.RawData[i] + "\";";
+                        }
                         str.Write(value);
                     }
                 }

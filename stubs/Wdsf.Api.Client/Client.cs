@@ -76,7 +76,7 @@ namespace Wdsf.Api.Client
         }
 
         /// <summary>
-        /// Why the last Update call answered false.
+        /// Why the last call failed.
         /// </summary>
         public string LastApiMessage { get; private set; }
 
@@ -233,12 +233,13 @@ namespace Wdsf.Api.Client
             return new Uri(string.Format("urn:wdsf:{0}:{1}", typeof(T).Name, id));
         }
 
-        private static T Find<T>(List<T> records, Func<T, bool> match, string what)
+        private T Find<T>(List<T> records, Func<T, bool> match, string what)
         {
             var record = records.FirstOrDefault(match);
             if (record == null)
             {
-                throw new ApiException(string.Format("Unknown {0}", what));
+                LastApiMessage = string.Format("Unknown {0}", what);
+                throw new ApiException(LastApiMessage);
             }
 
             return record;

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using TPSModel;
 using WDSFResultTransmitter;
+using Enumerations = TPSModel.Enumerations;
 
 namespace WDSFResultTransmitter
 {

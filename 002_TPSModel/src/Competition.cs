@@ -466,7 +466,10 @@ namespace TPSModel
         {
             var competitionRound1 = string.Format(_dataPath + "\\{0:0000}Sl.dat", Id);
 
-            var str = new StreamWriter(competitionRound1, false, Encoding.ASCII);
+            // The start list is read as UTF-7, which gives each byte above 127 as the character of
+            // the same number; Latin-1 writes such a character back as that byte, so that accented
+            // letters are kept.
+            var str = new StreamWriter(competitionRound1, false, Encoding.GetEncoding("iso-8859-1"));
             foreach (var o in Couples.OrderBy(c => c.Number))
             {
                 // The empty field after a row's closing ';' is not written again, so that a row

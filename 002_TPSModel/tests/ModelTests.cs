@@ -202,12 +202,13 @@ namespace TPSModel.Tests
         }
 
         /// <summary>
-        /// A start-list row: couple id, number, state (field 6), star 0, last round (field 9) and
-        /// place from and to, with a ';' after every field as TPS writes it.
+        /// A start-list row: couple id, number, a club name with non-ASCII letters, state (field 6),
+        /// star 0, last round (field 9) and place from and to, with a ';' after every field as TPS
+        /// writes it.
         /// </summary>
         private static string StartRow(int couple, int number, string state, string lastRound, string place)
         {
-            return Row(15, 0, couple.ToString(), 1, number.ToString(), 6, state, 7, "0", 9, lastRound, 13, place, 14, place);
+            return Row(15, 0, couple.ToString(), 1, number.ToString(), 3, "TC Grün-Weiß", 6, state, 7, "0", 9, lastRound, 13, place, 14, place);
         }
 
         private static string Row(int count, params object[] indexAndValue)

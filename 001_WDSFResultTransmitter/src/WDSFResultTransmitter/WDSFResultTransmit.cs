@@ -354,14 +354,14 @@ namespace WDSFResultTransmitter
             // When only FirstNameHe is filled it holds both partners split by _delimiter, e.g.
             // "Anna Bell / Carl Dean" with " / " becomes "Anna Bell" and "Carl Dean". Without the
             // delimiter IndexOf gives -1, and the Substring(0, -1) call throws into the catch,
-            // which logs.
+            // which logs, before either name is changed.
             if(couple.LastNameHe == "" && couple.FirstNameShe == "" && couple.LastNameShe == "")
             {
                 try
                 {
                     string c = couple.FirstNameHe.Substring(couple.FirstNameHe.IndexOf(_delimiter) + _delimiter.Length);
-                    couple.FirstNameShe = c;
                     couple.FirstNameHe = couple.FirstNameHe.Substring(0, couple.FirstNameHe.IndexOf(_delimiter));
+                    couple.FirstNameShe = c;
                     couple.FirstNameHe = couple.FirstNameHe.Trim();
                     couple.FirstNameShe = couple.FirstNameShe.Trim();
 
@@ -587,13 +587,14 @@ namespace WDSFResultTransmitter
             if (chairman != null)
                 officialsToAdd.Add(chairman);
 
-            // After deletion the stored MINs are reset to 0, which forces a new lookup of each
-            // person.
+            // After deletion the stored MINs and official ids are reset to 0, which forces a new
+            // lookup of each person and saves each official again.
             if (oldOfficialsRemoved)
             {  // in case of removed officals, our id does not exist anymore, so do not check yet.
                 foreach (var judge in officialsToAdd)
                 {
                     judge.Offical.MIN = 0;
+                    judge.Id = 0;
                 }
             }
 

@@ -38,8 +38,8 @@ namespace WDSFResultTransmitter
             
             try
             {
-                // A failed load leaves _model null and the grid unbound; later menu and button
-                // handlers then dereference Model.
+                // A failed load leaves _model null and the grid unbound; the menu and button
+                // handlers that use Model then do nothing until a folder is selected.
                 _model = new Model(ApplicationSettings.Default.LastOpend,
                                    ApplicationSettings.Default.TempFolder,
                                    ApplicationSettings.Default.TPSInfFilesFolder);
@@ -71,6 +71,8 @@ namespace WDSFResultTransmitter
 
         private void btnCloseCompetition_Click(object sender, RoutedEventArgs e)
         {
+            if (_model == null)
+                return;
             var comps = Model.Competitions.Where(c => c.TransmitToWDSF);
             rt = new WDSFResultTransmit(ApplicationSettings.Default.User,
                                         ApplicationSettings.Default.Password,
@@ -88,6 +90,8 @@ namespace WDSFResultTransmitter
 
         private void btnSend_Click(object sender, RoutedEventArgs e)
         {
+            if (_model == null)
+                return;
             var comps = Model.Competitions.Where(c => c.TransmitToWDSF);
             rt = new WDSFResultTransmit(ApplicationSettings.Default.User,
                                         ApplicationSettings.Default.Password,
@@ -139,10 +143,19 @@ namespace WDSFResultTransmitter
             DialogResult ret = fb.ShowDialog();
             if (ret == System.Windows.Forms.DialogResult.OK)
             {
-                // Replacing the model drops any selections made in the previous folder.
-                _model = new Model(fb.SelectedPath,
-                                   ApplicationSettings.Default.TempFolder,
-                                   ApplicationSettings.Default.TPSInfFilesFolder);
+                // Replacing the model drops any selections made in the previous folder. A folder
+                // that can't be loaded is reported and the previous model stays.
+                try
+                {
+                    _model = new Model(fb.SelectedPath,
+                                       ApplicationSettings.Default.TempFolder,
+                                       ApplicationSettings.Default.TPSInfFilesFolder);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
                 competitionList.DataContext = _model.Competitions;
                 competitionList.ItemsSource = _model.Competitions;
                 // The folder is persisted only after the model loaded without throwing, so a bad
@@ -154,6 +167,8 @@ namespace WDSFResultTransmitter
 
         private void btnSelectAll_Click(object sender, RoutedEventArgs e)
         {
+            if (_model == null)
+                return;
             // Selects every loaded competition, not just the visible rows.
             foreach (Competition comp in _model.Competitions)
                 comp.TransmitToWDSF = true;
@@ -161,6 +176,8 @@ namespace WDSFResultTransmitter
 
         private void ShowCompetitions_OnClick(object sender, RoutedEventArgs e)
         {
+            if (_model == null)
+                return;
             var getEventData = new ShowEventData();
             getEventData.Show();
         }

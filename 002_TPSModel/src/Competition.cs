@@ -281,9 +281,9 @@ namespace TPSModel
             _dataPath = dataPath;
 
             // Stars stays 0 when field 9 is not an integer, because TryParse writes 0 on failure.
-            int _stars = 0;
-            int.TryParse(data[9], out _stars);
-            Stars = _stars;
+            int stars = 0;
+            int.TryParse(data[9], out stars);
+            Stars = stars;
 
             // A blank title is built from the resolved texts, so the lookup tables in
             // Model.Instance must already be loaded; with unknown codes this gives "unknown type
@@ -351,13 +351,13 @@ namespace TPSModel
         /// </summary>
         public void LoadAllowedState()
         {
-            var competitionRound1 = string.Format(_dataPath + "\\{0:0000}TdCtrl.dat", Id);
-            if (!File.Exists(competitionRound1))
+            var filename = string.Format(_dataPath + "\\{0:0000}TdCtrl.dat", Id);
+            if (!File.Exists(filename))
             {
                 return;
             }
 
-            var str = new StreamReader(competitionRound1);
+            var str = new StreamReader(filename);
             var data = Model.TPSSplitter(str.ReadLine());
             this.CheckinAllowed = data[8] == ".T.";
             this.TPSAllowed = data[10] == ".T.";
@@ -372,12 +372,12 @@ namespace TPSModel
         private void LoadStartlist()
         {
             Couples = new List<Competitor>();
-            string competitionRound1 = string.Format(_dataPath + "\\{0:0000}Sl.dat", Id);
-            if (!File.Exists(competitionRound1))
+            string filename = string.Format(_dataPath + "\\{0:0000}Sl.dat", Id);
+            if (!File.Exists(filename))
             {
                 return;
             }
-            var str = new StreamReader(competitionRound1, Encoding.UTF7);
+            var str = new StreamReader(filename, Encoding.UTF7);
             while (!str.EndOfStream)
             {
                 var line = str.ReadLine();
@@ -464,12 +464,12 @@ namespace TPSModel
         /// </summary>
         public void SaveStartList()
         {
-            var competitionRound1 = string.Format(_dataPath + "\\{0:0000}Sl.dat", Id);
+            var filename = string.Format(_dataPath + "\\{0:0000}Sl.dat", Id);
 
             // The start list is read as UTF-7, which gives each byte above 127 as the character of
             // the same number; Latin-1 writes such a character back as that byte, so that accented
             // letters are kept.
-            var str = new StreamWriter(competitionRound1, false, Encoding.GetEncoding("iso-8859-1"));
+            var str = new StreamWriter(filename, false, Encoding.GetEncoding("iso-8859-1"));
             foreach (var o in Couples.OrderBy(c => c.Number))
             {
                 // The empty field after a row's closing ';' is not written again, so that a row
@@ -516,9 +516,9 @@ namespace TPSModel
             // After the start list is closed, a touch file named with the Id and this machine's
             // name is overwritten with the current time and the machine name, marking that this
             // machine changed the list.
-            var ref_esl = new StreamWriter(string.Format(_dataPath + "\\Touch.TuStl.{0:0000}.{1}.dat", Id, Environment.MachineName), false, Encoding.ASCII);
-            ref_esl.WriteLine("\"{0}\";{1}", DateTime.Now.ToString(), Environment.MachineName);
-            ref_esl.Close();
+            var touchFile = new StreamWriter(string.Format(_dataPath + "\\Touch.TuStl.{0:0000}.{1}.dat", Id, Environment.MachineName), false, Encoding.ASCII);
+            touchFile.WriteLine("\"{0}\";{1}", DateTime.Now.ToString(), Environment.MachineName);
+            touchFile.Close();
         }
 
         /// <summary>
@@ -529,8 +529,8 @@ namespace TPSModel
         /// </summary>
         private void LoadFinale()
         {
-            var competitionRound1 = string.Format(_dataPath + "\\{0:0000}Sl.dat", Id);
-            var str = new StreamReader(competitionRound1, Encoding.UTF7);
+            var filename = string.Format(_dataPath + "\\{0:0000}Sl.dat", Id);
+            var str = new StreamReader(filename, Encoding.UTF7);
             var roundData = new Round();
             roundData.Title = "Final";
             roundData.Type = RoundType.Final;
@@ -563,14 +563,14 @@ namespace TPSModel
         /// </summary>
         private void LoadState()
         {
-            string competitionRound1 = string.Format(_dataPath + "\\{0:0000}Ckp.dat", Id);
-            if (!File.Exists(competitionRound1))
+            string filename = string.Format(_dataPath + "\\{0:0000}Ckp.dat", Id);
+            if (!File.Exists(filename))
             {
                 State = "";
                 return;
             }
 
-            var str = new StreamReader(competitionRound1, Encoding.UTF7);
+            var str = new StreamReader(filename, Encoding.UTF7);
 
             ////// handle dirty data...
             var line = "";
@@ -625,13 +625,13 @@ namespace TPSModel
         {
             Dances = new List<string>();
 
-            string competitionRound1 = string.Format(_dataPath + "\\{0:0000}Tanz.dat", Id);
-            if (!File.Exists(competitionRound1))
+            string filename = string.Format(_dataPath + "\\{0:0000}Tanz.dat", Id);
+            if (!File.Exists(filename))
             {
                 return;
             }
 
-            var str = new StreamReader(competitionRound1, Encoding.UTF7);
+            var str = new StreamReader(filename, Encoding.UTF7);
 
             while (!str.EndOfStream)
             {
@@ -723,10 +723,10 @@ namespace TPSModel
         {
             Judges = new List<OfficalWithRole>();
             Officals = new List<OfficalWithRole>();
-            string competitionRound1 = string.Format(_dataPath + "\\{0:0000}Wr.dat", Id);
-            if (File.Exists(competitionRound1))
+            string filename = string.Format(_dataPath + "\\{0:0000}Wr.dat", Id);
+            if (File.Exists(filename))
             {
-                var str = new StreamReader(competitionRound1, Encoding.UTF7);
+                var str = new StreamReader(filename, Encoding.UTF7);
                 while (!str.EndOfStream)
                 {
                     var data = Model.TPSSplitter(str.ReadLine());
@@ -740,13 +740,13 @@ namespace TPSModel
                 str.Close();
             }
 
-            competitionRound1 = string.Format(_dataPath + "\\{0:0000}Fo.dat", Id);
-            if (!File.Exists(competitionRound1))
+            filename = string.Format(_dataPath + "\\{0:0000}Fo.dat", Id);
+            if (!File.Exists(filename))
             {
                 return;
             }
 
-            var reader = new StreamReader(competitionRound1, Encoding.UTF7);
+            var reader = new StreamReader(filename, Encoding.UTF7);
             {
                 while (!reader.EndOfStream)
                 {
@@ -810,33 +810,33 @@ namespace TPSModel
         /// </summary>
         private void LoadMarkings()
         {
-            string competitionRound1 = string.Format(_dataPath + "\\{0:0000}WtV1.dat", Id);
-            if (File.Exists(competitionRound1))
+            string filename = string.Format(_dataPath + "\\{0:0000}WtV1.dat", Id);
+            if (File.Exists(filename))
             {
-                LoadMarkings(competitionRound1, "1");
+                LoadMarkings(filename, "1");
             }
 
-            competitionRound1 = string.Format(_dataPath + "\\{0:0000}WtV2.dat", Id);
-            if (File.Exists(competitionRound1))
+            filename = string.Format(_dataPath + "\\{0:0000}WtV2.dat", Id);
+            if (File.Exists(filename))
             {
-                LoadMarkings(competitionRound1, "R");
+                LoadMarkings(filename, "R");
             }
 
             for (int i = 1; i < 20; i++)
             {
-                competitionRound1 = string.Format(_dataPath + "\\{0:0000}WtZ{1}.dat", Id, i);
-                if (!File.Exists(competitionRound1))
+                filename = string.Format(_dataPath + "\\{0:0000}WtZ{1}.dat", Id, i);
+                if (!File.Exists(filename))
                 {
                     break;
                 }
 
-                LoadMarkings(competitionRound1, (i + 1).ToString());
+                LoadMarkings(filename, (i + 1).ToString());
             }
 
-            competitionRound1 = string.Format(_dataPath + "\\{0:0000}WtE1.dat", Id);
-            if (File.Exists(competitionRound1))
+            filename = string.Format(_dataPath + "\\{0:0000}WtE1.dat", Id);
+            if (File.Exists(filename))
             {
-                LoadMarkings(competitionRound1, "F");
+                LoadMarkings(filename, "F");
             }
         }
 

@@ -72,8 +72,8 @@ namespace TPSModel
 
             var d = Model.TPSSplitter(data);
 
-            var rounds = int.Parse(d[2]);
-            for (int i = 0; i < rounds; i++)
+            var judgeCount = int.Parse(d[2]);
+            for (int i = 0; i < judgeCount; i++)
             {
                 var marks = Model.TPSSplitter(d[(i * 3) + 4]);
                 if (marks.Length == 1)

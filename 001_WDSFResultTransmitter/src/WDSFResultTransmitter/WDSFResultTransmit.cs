@@ -329,8 +329,8 @@ namespace WDSFResultTransmitter
                 };
                 try
                 {
-                    Uri participantUri = apiClient.SaveCouple(newCouple);
-                    newCouple = apiClient.Get<Wdsf.Api.Client.Models.CoupleDetail>(participantUri);
+                    Uri coupleUri = apiClient.SaveCouple(newCouple);
+                    newCouple = apiClient.Get<Wdsf.Api.Client.Models.CoupleDetail>(coupleUri);
                     Logger.Instance.Log(Logger.Level.Info, string.Format("Couple {0} created.", newCouple.Name));
                     couple.WDSFID = newCouple.Id;
 
@@ -359,9 +359,9 @@ namespace WDSFResultTransmitter
             {
                 try
                 {
-                    string c = couple.FirstNameHe.Substring(couple.FirstNameHe.IndexOf(_delimiter) + _delimiter.Length);
+                    string womanName = couple.FirstNameHe.Substring(couple.FirstNameHe.IndexOf(_delimiter) + _delimiter.Length);
                     couple.FirstNameHe = couple.FirstNameHe.Substring(0, couple.FirstNameHe.IndexOf(_delimiter));
-                    couple.FirstNameShe = c;
+                    couple.FirstNameShe = womanName;
                     couple.FirstNameHe = couple.FirstNameHe.Trim();
                     couple.FirstNameShe = couple.FirstNameShe.Trim();
 
@@ -480,8 +480,8 @@ namespace WDSFResultTransmitter
                 };
                 try
                 {
-                    Uri participantUri = apiClient.SaveCouple(newCouple);
-                    newCouple = apiClient.Get<Wdsf.Api.Client.Models.CoupleDetail>(participantUri);
+                    Uri coupleUri = apiClient.SaveCouple(newCouple);
+                    newCouple = apiClient.Get<Wdsf.Api.Client.Models.CoupleDetail>(coupleUri);
                     couple.WDSFID = newCouple.Id;
                 }
                 catch (Exception ex)
@@ -499,16 +499,16 @@ namespace WDSFResultTransmitter
             Dictionary<string, string> filters = new Dictionary<string, string>();
             filters.Add("name", judge.FirstName);
             filters.Add("surname", judge.LastName);
-            IList<Wdsf.Api.Client.Models.Person> manList = apiClient.GetPersons(filters);
+            IList<Wdsf.Api.Client.Models.Person> personList = apiClient.GetPersons(filters);
             // A single search hit is taken without comparing names; with several hits an exact
             // full-name match is needed, then the dialog if allowed. When nothing matches MIN
             // stays 0 and the official is not saved.
-            if (manList.Count == 1)
+            if (personList.Count == 1)
             {
-                judge.MIN = manList[0].Min;
+                judge.MIN = personList[0].Min;
                 return;
             }
-            foreach (var m in manList)
+            foreach (var m in personList)
             {
                 if (m.Name == judge.Name)
                 {
@@ -517,9 +517,9 @@ namespace WDSFResultTransmitter
                 }
             }
 
-            if (manList.Count > 0 && _askForAlternatives)
+            if (personList.Count > 0 && _askForAlternatives)
             {
-                SelectCouple dlg = new SelectCouple(manList, judge.Name);
+                SelectCouple dlg = new SelectCouple(personList, judge.Name);
                 dlg.ShowDialog();
                 if (dlg.SelectedPerson != null)
                     judge.MIN = dlg.SelectedPerson.Min;
@@ -557,25 +557,24 @@ namespace WDSFResultTransmitter
                 // one has the same sign.
                 if (officialDetail.Task == "Adjudicator")
                 {
-                    OfficalWithRole found1 = competition.Judges.SingleOrDefault(j => j.Offical.Sign == officialDetail.AdjudicatorChar);
-                    if (found1 == null)
+                    OfficalWithRole found = competition.Judges.SingleOrDefault(j => j.Offical.Sign == officialDetail.AdjudicatorChar);
+                    if (found == null)
                     {
-                        string s = string.Format("At the WDSF Database, a Judge with sign {0} is registered but this judge is not available in the TPS data. Please clear all judges by selecting 'Clear data befor sending'.",
-                            officialDetail.AdjudicatorChar);
-                        MessageBox.Show(s);
+                        MessageBox.Show(string.Format("At the WDSF Database, a Judge with sign {0} is registered but this judge is not available in the TPS data. Please clear all judges by selecting 'Clear data befor sending'.",
+                            officialDetail.AdjudicatorChar));
                         return false;
                     }
-                    found1.Id = officialDetail.Id;
-                    found1.EventId = officialDetail.CompetitionId;
+                    found.Id = officialDetail.Id;
+                    found.EventId = officialDetail.CompetitionId;
 
                 }
                 else
                 {
-                    OfficalWithRole found1 = competition.Officals.SingleOrDefault(of => of.Offical.Sign == officialDetail.AdjudicatorChar);
-                    if (found1 != null)
+                    OfficalWithRole found = competition.Officals.SingleOrDefault(of => of.Offical.Sign == officialDetail.AdjudicatorChar);
+                    if (found != null)
                     {
-                        found1.Id = officialDetail.Id;
-                        found1.EventId = officialDetail.CompetitionId;
+                        found.Id = officialDetail.Id;
+                        found.EventId = officialDetail.CompetitionId;
                     }
                 }
 
@@ -619,10 +618,10 @@ namespace WDSFResultTransmitter
                     };
                     try
                     {
-                        Uri AddressOfficial = apiClient.SaveOfficial(officialDetail);
-                        Wdsf.Api.Client.Models.OfficialDetail o2 = apiClient.Get<Wdsf.Api.Client.Models.OfficialDetail>(AddressOfficial);
-                        judge.Id = o2.Id;
-                        judge.EventId = o2.CompetitionId;
+                        Uri officialUri = apiClient.SaveOfficial(officialDetail);
+                        Wdsf.Api.Client.Models.OfficialDetail savedOfficial = apiClient.Get<Wdsf.Api.Client.Models.OfficialDetail>(officialUri);
+                        judge.Id = savedOfficial.Id;
+                        judge.EventId = savedOfficial.CompetitionId;
                         Logger.Instance.Log(Logger.Level.Info, "Offial added: " + judge.Offical.Name);
                     }
                     catch (Exception ex)

@@ -178,8 +178,8 @@ namespace WDSFResultTransmitter
         {
             if (_model == null)
                 return;
-            var getEventData = new ShowEventData();
-            getEventData.Show();
+            var eventDataWindow = new ShowEventData();
+            eventDataWindow.Show();
         }
     }
 }
